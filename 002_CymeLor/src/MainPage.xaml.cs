@@ -30,9 +30,6 @@ namespace CymeLor
             if(int.Parse(Preferences.Get("FirstName", "0")) == 1)
                 boxName.Text = Preferences.Get("Nombre", "Ingrese su nombre");
 
-            // The flag is set to "1" on any edit, but "Telefono" is only stored when the text is
-            // exactly 10 characters, so a partial number can leave the default placeholder text to
-            // be shown here.
             if (int.Parse(Preferences.Get("FirstNumber", "0")) == 1)
                 PhoneNumber.Text = Preferences.Get("Telefono", "Ingrese Telefono Con Lada");
         }
@@ -74,14 +71,14 @@ namespace CymeLor
             if (PhoneNumber.Text.ToString().Length == 10)
             {
                 Preferences.Set("Telefono", PhoneNumber.Text.ToString());
+                Preferences.Set("FirstNumber", "1");
             }
-            Preferences.Set("FirstNumber", "1");
         }
 
         private async void SendRequest(object sender, EventArgs e)
         {
 
-            FirebaseClient client = new FirebaseClient("https://tickets-database.example/");
+            FirebaseClient client = new FirebaseClient(Environment.GetEnvironmentVariable("CYMELOR_DATABASE_URL") ?? "https://tickets-database.example/");
 
             DateTime horaLocal = DateTime.Now;
 
