@@ -18,8 +18,9 @@ namespace CymeLor.Phone
         {
             var loop = new Loop();
             SynchronizationContext.SetSynchronizationContext(loop);
-            Device.PlatformServices = new Platform(loop);
-            DependencyService.RegisterSingleton<ISystemResourcesProvider>(new Platform(loop));
+            var platform = new Platform(loop);
+            Device.PlatformServices = platform;
+            DependencyService.RegisterSingleton<ISystemResourcesProvider>(platform);
             var page = new App().MainPage;
             page.IsPlatformEnabled = true;
             MessagingCenter.Subscribe<Page, AlertArguments>(loop, Page.AlertSignalName, (sender, alert) =>
@@ -32,8 +33,8 @@ namespace CymeLor.Phone
                 for (var line = ""; line != null && line != "quit"; line = Console.ReadLine())
                 {
                     var words = line.Split(new[] { ' ' }, 3);
-                    var element = All(page).FirstOrDefault(e => e.StyleId == words.ElementAtOrDefault(1)
-                        || e is Button b && b.Text == line.Substring(Math.Min(4, line.Length)));
+                    var element = All(page).FirstOrDefault(e => words.Length > 1 && e.StyleId == words[1]
+                        || e is Button b && "tap " + b.Text == line);
                     if (words[0] == "tap" && element is IButtonController button)
                         button.SendClicked();
                     else if (words[0] == "type" && element is InputView field)
@@ -101,15 +102,15 @@ namespace CymeLor.Phone
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
 
-        public Ticker CreateTicker() => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public string GetHash(string input) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public string GetMD5Hash(string input) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public Color GetNamedColor(string name) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public Task<System.IO.Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public void OpenUriAction(Uri uri) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public void QuitApplication() => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
+        public Ticker CreateTicker() => throw new NotSupportedException();
+        public string GetHash(string input) => throw new NotSupportedException();
+        public string GetMD5Hash(string input) => throw new NotSupportedException();
+        public Color GetNamedColor(string name) => throw new NotSupportedException();
+        public Task<System.IO.Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public void OpenUriAction(Uri uri) => throw new NotSupportedException();
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException();
+        public void QuitApplication() => throw new NotSupportedException();
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => throw new NotSupportedException();
     }
 }
