@@ -98,19 +98,25 @@ namespace CymeLor
                     Fecha = DateTime.Now.ToString("dd/MM/yyyy, HH:mm"),
                     QRname = ScannedQR,
                     Servicios = SelectedService.ToString(),
-                    Nombre = boxName.Text.ToString(),
-                    Comentarios = Comments.Text.ToString(),
-                    Telefono = PhoneNumber.Text.ToString(),
+                    Nombre = boxName.Text ?? "",
+                    Comentarios = Comments.Text ?? "",
+                    Telefono = PhoneNumber.Text ?? "",
                     Estado = "Sin Atender"
                 };
 
                 // Path is Servicios/dd_MM_yyyy/QR, e.g. Servicios/05_03_2024/<QR>; PutAsync
                 // overwrites, so a second request for the same machine on the same day replaces
                 // the first.
-                await client.Child("Servicios").Child(horaLocal.ToString("dd_MM_yyyy")).Child(ScannedQR).PutAsync(nuevoServicio);
+                try
+                {
+                    await client.Child("Servicios").Child(horaLocal.ToString("dd_MM_yyyy")).Child(ScannedQR).PutAsync(nuevoServicio);
 
-                await DisplayAlert("Aviso", "Se ha agendado un Servicio de mantenimiento", "Aceptar");
-                
+                    await DisplayAlert("Aviso", "Se ha agendado un Servicio de mantenimiento", "Aceptar");
+                }
+                catch(Exception err)
+                {
+                    await DisplayAlert("Error", err.ToString(), "Aceptar");
+                }
             }
         }
 

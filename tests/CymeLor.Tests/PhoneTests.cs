@@ -62,6 +62,34 @@ namespace CymeLor.Tests
         }
 
         [Fact]
+        public void SendWithNothingTypedStoresEmptyFields()
+        {
+            var output = Run("tap Toner", "tap ScanQr", Picture("CYM-0002"), "tap Enviar Solicitud de Servicio");
+
+            Assert.Contains("<Aviso> Se ha agendado un Servicio de mantenimiento", output);
+            var stored = JsonSerializer.Deserialize<Dictionary<string, string>>(Read(DateTime.Now.ToString("dd_MM_yyyy") + "/CYM-0002"));
+            Assert.Equal(("", "", ""), (stored["Nombre"], stored["Comentarios"], stored["Telefono"]));
+        }
+
+        [Fact]
+        public void SendWithTheDatabaseUnreachableShowsTheErrorAndNoNotice()
+        {
+            Environment.SetEnvironmentVariable("CYMELOR_DATABASE_URL", "http://127.0.0.1:9/");
+            try
+            {
+                var output = Run("tap Toner", "tap ScanQr", Picture("CYM-0002"), "type boxName Ana",
+                    "type PhoneNumber 5512345678", "type Comments Sin toner", "tap Enviar Solicitud de Servicio");
+
+                Assert.Contains("<Error> System.Net.Http.HttpRequestException", output);
+                Assert.DoesNotContain("<Aviso>", output);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CYMELOR_DATABASE_URL", Database);
+            }
+        }
+
+        [Fact]
         public void SendWithNoServiceAndNoLabelShowsBothAlertsAndStoresNothing()
         {
             var before = Read("");
