@@ -60,7 +60,7 @@ namespace CymeLor
         private void NombreCambio(object sender, TextChangedEventArgs e)
         {
             // Runs on every keystroke, so the stored name always matches the box.
-            Preferences.Set("Nombre", boxName.Text.ToString());
+            Preferences.Set("Nombre", boxName.Text);
             Preferences.Set("FirstName", "1");
         }
 
@@ -68,9 +68,9 @@ namespace CymeLor
         {
             // Only a complete 10-character number replaces the saved one; shorter or longer input
             // leaves the last full number in preferences.
-            if (PhoneNumber.Text.ToString().Length == 10)
+            if (PhoneNumber.Text.Length == 10)
             {
-                Preferences.Set("Telefono", PhoneNumber.Text.ToString());
+                Preferences.Set("Telefono", PhoneNumber.Text);
                 Preferences.Set("FirstNumber", "1");
             }
         }
